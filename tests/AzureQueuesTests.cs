@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Azure.Storage.Queues;
-using AzureQueuesEventHandler;
 using Microsoft.SensorServices.Rfid;
 using Microsoft.SensorServices.Rfid.MessageSet;
 using Xunit;
