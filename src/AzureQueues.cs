@@ -150,11 +150,11 @@ namespace AzureQueuesEventHandler
 
         void AddMeaageToQueue(TagReadEvent tagReadEvent)
         {
-            // The message body is only a fresh 32-character hex id (format "N" drops the hyphens);
-            // no tag data is sent.
+            // The message body is a fresh 32-character hex id (format "N" drops the hyphens),
+            // a space and the tag's id.
             var id = Guid.NewGuid().ToString("N");
 
-            CloudQueueMessage message = new CloudQueueMessage(id);
+            CloudQueueMessage message = new CloudQueueMessage(id + @" " + tagReadEvent.TagId);
             queue.AddMessage(message);
         }
 

@@ -41,7 +41,7 @@ namespace AzureQueuesEventHandler.Tests
 
             Assert.Equal(@"RFID Azure Event Handlers", queue.GetProperties().Value.Metadata[@"ProjectName"]);
             var message = Assert.Single(queue.PeekMessages(32).Value);
-            Assert.Matches(@"^[0-9a-f]{32}$", message.MessageText);
+            Assert.Matches(@"^[0-9a-f]{32} TAG-1$", message.MessageText);
         }
 
         [Fact]
