@@ -36,8 +36,6 @@ namespace AzureQueuesEventHandler
         /// </summary>
         public static RfidEventHandlerMetadata GetEventHandlerMetadata(bool vendorextensionalso)
         {
-            RfidEventHandlerMetadata rval;
-
             Dictionary<string, RfidEventHandlerParameterMetadata> parametersAndTypes =
                   new Dictionary<string, RfidEventHandlerParameterMetadata>();
 
@@ -49,9 +47,7 @@ namespace AzureQueuesEventHandler
                             AzureQueues.QueueName,
                             new RfidEventHandlerParameterMetadata(typeof(string), "Queue Name parameter", AzureQueues.DEFAULTQUEUENAME, false));
 
-            rval = new RfidEventHandlerMetadata("Write TagReadEvent To Azure Queue", parametersAndTypes);
-
-            return rval;
+            return new RfidEventHandlerMetadata("Write TagReadEvent To Azure Queue", parametersAndTypes);
         }
 
         /// <summary>
