@@ -129,7 +129,7 @@ namespace AzureQueuesEventHandler
                 // makes N parses and N create-if-missing round trips.
                 InitializeAzureQueueClient();
                 CreateQueueIfNotExist();
-                AddMeaageToQueue(tagReadEvent);
+                AddMessageToQueue(tagReadEvent);
                 myLogger.Info(@"AzureQueuesEventHandler:ProcessTagReadEvent: Completed");
             }
             catch (Exception ex)
@@ -144,7 +144,7 @@ namespace AzureQueuesEventHandler
             return tagReadEvent;
         }
 
-        void AddMeaageToQueue(TagReadEvent tagReadEvent)
+        void AddMessageToQueue(TagReadEvent tagReadEvent)
         {
             // The message body is a fresh 32-character hex id (format "N" drops the hyphens),
             // a space and the tag's id.
